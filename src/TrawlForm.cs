@@ -342,6 +342,15 @@ namespace Lornevia.EquipmentManagement.Trawl
 		//
 		// Implementation IFormControl
 		//
+		public void Initialize(Lornevia.CommonAndInterfaces.Interop.ComponentManagement.IComponentIntegrator pIntegrator)
+		{
+			// Called by the host before Activate.
+			integrator = pIntegrator;
+			helpManager = integrator.GetHelpManager();
+			ParameterServer = integrator.GetParameterServer();
+			InitializeParameters(ParameterServer);
+		}
+
 		public uint Activate(int lModeless)
 		{
 			try
@@ -1141,7 +1150,8 @@ namespace Lornevia.EquipmentManagement.Trawl
 				buttonTrawlSetup.Enabled = true;
 			}
 
-			this.buttonApply.Enabled = paramSet.HasChanges();
+			// trawlPort is outside paramSet, so its own mark is counted too.
+			this.buttonApply.Enabled = paramSet.HasChanges() || trawlPort.HasChanged();
 		}
 
 		private void checkBoxOpening_CheckedChanged(object sender, System.EventArgs e)
