@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 {
-	public class ParameterProxy
+	public abstract class ParameterProxy
 	{
 		public enum ChangeType { POLL, REMOTE }
 
@@ -92,10 +92,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 			Mark(changed || differs);
 		}
 
-		protected virtual object Parse(string value)
-		{
-			return value;
-		}
+		protected abstract object Parse(string value);
 
 		internal void Subscribe()
 		{
@@ -137,17 +134,29 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 		}
 	}
 
-	public class StringParameterProxy : ParameterProxy
+	/// <summary>
+	/// A proxy whose value is a T, default(T) where none is known.
+	/// </summary>
+	public class TypedParameterProxy<T> : ParameterProxy
 	{
-		public void SetValue(string value)
+		public void SetValue(T value)
 		{
 			Set(value);
 		}
 
-		public string GetValue()
+		public T GetValue()
 		{
-			return (string) current;
+			return null == current ? default(T) : (T) current;
 		}
+
+		protected override object Parse(string value)
+		{
+			return Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+		}
+	}
+
+	public class StringParameterProxy : TypedParameterProxy<string>
+	{
 	}
 
 	/// <summary>
@@ -157,40 +166,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 	{
 	}
 
-	public class IntParameterProxy : ParameterProxy
+	public class IntParameterProxy : TypedParameterProxy<int>
 	{
-		public void SetValue(int value)
-		{
-			Set(value);
-		}
-
-		public int GetValue()
-		{
-			return null == current ? 0 : (int) current;
-		}
-
-		protected override object Parse(string value)
-		{
-			return int.Parse(value, CultureInfo.InvariantCulture);
-		}
 	}
 
-	public class DoubleParameterProxy : ParameterProxy
+	public class DoubleParameterProxy : TypedParameterProxy<double>
 	{
-		public void SetValue(double value)
-		{
-			Set(value);
-		}
-
-		public double GetValue()
-		{
-			return null == current ? 0 : (double) current;
-		}
-
-		protected override object Parse(string value)
-		{
-			return double.Parse(value, CultureInfo.InvariantCulture);
-		}
 	}
 
 	public class ParameterProxySet
