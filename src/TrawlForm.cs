@@ -396,11 +396,13 @@ namespace Lornevia.EquipmentManagement.Trawl
 			{
 				Lornevia.SensorIoManagement.PortSetup.SerialPortSetupForm portForm  = new Lornevia.SensorIoManagement.PortSetup.SerialPortSetupForm(sPort, this.serverApplicationPrefix, integrator);
 				portForm.ShowDialog();
+				portForm.Dispose();
 			}
 			else if (sPort.StartsWith("Lan"))
 			{
 				Lornevia.SensorIoManagement.PortSetup.LanPortSetupForm portForm  = new Lornevia.SensorIoManagement.PortSetup.LanPortSetupForm(sPort, this.serverApplicationPrefix, integrator,true,false,null);
 				portForm.ShowDialog();
+				portForm.Dispose();
 			}
 			else
 			{
@@ -639,11 +641,21 @@ namespace Lornevia.EquipmentManagement.Trawl
 
 			if (null != this.availablePortsList)
 			{
+				// The list is rebuilt; the designer's first entry, "None", stays, and the selected
+				// port stays selected while it is still listed. The user picked nothing, so the
+				// selection handler is detached meanwhile.
+				this.comboBoxTrawlPort.SelectedIndexChanged -= new System.EventHandler( this.comboBoxTrawlPort_SelectedIndexChanged );
+				string selectedPort = this.comboBoxTrawlPort.Text;
+				for (int i = this.comboBoxTrawlPort.Items.Count - 1; i > 0; i--)
+					this.comboBoxTrawlPort.Items.RemoveAt(i);
+
 				foreach (string s in this.availablePortsList)
 				{
 					if (!s.Contains("eplay"))
 						this.comboBoxTrawlPort.Items.Add(s);
 				}
+				this.comboBoxTrawlPort.SelectedIndex = this.comboBoxTrawlPort.FindStringExact(selectedPort);
+				this.comboBoxTrawlPort.SelectedIndexChanged += new System.EventHandler( this.comboBoxTrawlPort_SelectedIndexChanged );
 			}
 
 			if (null != this.availablePortsList &&

@@ -95,6 +95,9 @@ namespace Lornevia.EquipmentManagement.Trawl.Tests
 			Assert.AreEqual("ITI", Find<ComboBox>("comboBoxTrawlSystem").Text);
 			CollectionAssert.AreEqual(new string[] { "None", "Serial1", "Serial2", "Serial3", "Serial4", "Lan1" }, ports.Items);
 			Assert.AreEqual("Serial1", ports.Text);
+			server.SetValue("Local", "SensorIOControl/HWPortManager/AvailablePorts", "Serial1,Lan1");
+			CollectionAssert.AreEqual(new string[] { "None", "Serial1", "Lan1" }, ports.Items);
+			Assert.AreEqual("Serial1", ports.Text);
 			Assert.AreEqual(25, Find<NumericUpDown>("numericUpDownOpening").Value);
 			Assert.AreEqual(800, Find<NumericUpDown>("numericUpDownDistanceToTrawl").Value);
 			Assert.IsTrue(Find<CheckBox>("checkBoxOpening").Checked);
