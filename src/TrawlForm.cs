@@ -1080,7 +1080,6 @@ namespace Lornevia.EquipmentManagement.Trawl
 		private void comboBoxTrawlSystem_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			#region  Select correct equipment, port and protocol parameters
-			string TrawlSensorPath = SensorPath;
 			string TrawlTalkerId = "None";
 			string TrawlEquipmentName = "Trawl1";
 
@@ -1121,13 +1120,13 @@ namespace Lornevia.EquipmentManagement.Trawl
 			}
 
 			// Update instance selected in sensor system
-			this.trawlPort.PollValue(TrawlSensorPath + TrawlSensorString + "/" + SensorPortNoString);
+			this.trawlPort.PollValue(SensorPath + TrawlSensorString + "/" + SensorPortNoString);
 			// Marks the port as changed even when the polled value is unchanged. ApplyChanges then
 			// takes the conflict-check branch for the new sensor's port, unless that port is
 			// "None".
 			this.trawlPort.SetChanged();
 
-			this.talkerID.Path = TrawlSensorPath + TrawlSensorString + "/PreferedTalkerID";
+			this.talkerID.Path = SensorPath + TrawlSensorString + "/PreferedTalkerID";
 			this.talkerID.SetValue(TrawlTalkerId);
 			this.talkerID.SetChanged();
 			this.buttonApply.Enabled = paramSet.HasChanges();
